@@ -1,0 +1,10 @@
+using ReactiveUI;
+using System.Reactive;
+
+namespace GarreTro.Core
+{
+    public interface INavigator
+    {
+        ReactiveCommand<IPageViewModel, Unit> SetView { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using GarreTro.Core.ViewModels;
+
+namespace GarreTro.Core
+{
+    public interface IPageViewModel
+    {
+        AppState State { get; }
+    }
+}

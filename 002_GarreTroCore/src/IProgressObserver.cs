@@ -1,0 +1,9 @@
+namespace GarreTro.Core
+{
+    public interface IProgressObserver
+    {
+        void OnProgress(float progress);
+        void OnStart();
+        void OnCompleted();
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace GarreTro.Core.Services
+{
+    public interface IBackgroundPoll
+    {
+        void Start(Action pollAction);
+        void Stop();
+    }
+}

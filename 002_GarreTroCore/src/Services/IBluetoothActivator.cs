@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace GarreTro.Core.Services
+{
+    public interface IBluetoothActivator
+    {
+        Task<bool> Enable();
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarreTro.Core.Services
+{
+    public interface IVibratorService
+    {
+        void Vibrate(long duration);
+    }
+}

@@ -1,0 +1,10 @@
+namespace GarreTro.Core.ViewModels
+{
+    public enum AppState
+    {
+        Overview,
+        Detail,
+        BTDebug,
+        Settings
+    }
+}
