@@ -12,7 +12,6 @@ using GarreTro.Core.Bluetooth;
 using GarreTro.Core.Debug;
 using GarreTro.Core.Resx;
 using GarreTro.Core.Services;
-using GarreTro.Core.Utils;
 using GarreTro.Core.ViewModels;
 using GarreTro.Utils;
 using System.Reactive.Linq;
@@ -61,7 +60,7 @@ namespace GarreTro
 			feedback = new FeedBackHandler(this.audioService, this.vibrateService, this.btState);
 
 			var speechRecog = DependencyService.Get<ISpeechRecognizer>();
-			var overview = new SensorOverview(new OverviewViewModel(this.btStack, this.btState, nav, audioService: this.audioService, mailService: mailService, runOnMainThread: new MainThreadExecuter(), speechRecognizer: speechRecog));
+			var overview = new SensorOverview(new OverviewViewModel(this.btStack, this.btState, nav, null, audio: this.audioService, mailService: mailService, runner: new MainThreadExecuter(), speechRecogniser: speechRecog));
 			nav.Initialize(overview);
 			this.audioService.Initialize();
 			MainPage = nav.Nav;
@@ -89,7 +88,7 @@ namespace GarreTro
 						// Scans are skipped while a download is in progress.
 						if(!btState.IsDownloading)
 						{
-							btState.Scan.Execute();
+							btState.Scan.Execute().Subscribe();
 						}
 					});
 			}

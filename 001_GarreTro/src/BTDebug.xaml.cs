@@ -12,7 +12,7 @@ using System.Reactive.Disposables;
 namespace GarreTro
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class BLEDebugger : ContentPage, IViewFor<BTDebugViewModel>, IActivatable
+    public partial class BLEDebugger : ContentPage, IViewFor<BTDebugViewModel>, IActivatableView
     {
         public static readonly BindableProperty ViewModelProperty = BindableProperty.Create(nameof(ViewModel), typeof(BTDebugViewModel), typeof(BLEDebugger), null, BindingMode.OneWay, null, null, null, null);
         public BLEDebugger(BTDebugViewModel viewModel)

@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 namespace GarreTro
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-	public partial class MainPage : ContentPage, IViewFor<OverviewViewModel>, IActivatable
+	public partial class MainPage : ContentPage, IViewFor<OverviewViewModel>, IActivatableView
 	{
 		readonly CompositeDisposable bindingsDisopsable = new CompositeDisposable();
 		public static readonly BindableProperty ViewModelProperty=

@@ -27,12 +27,12 @@ namespace GarreTro
 
 		public async Task Navigate (IPageViewModel viewModel)
 		{
-			if (viewModel.State == AppState.Debugging) {
+			if (viewModel.State == AppState.BTDebug) {
 				var view = new BLEDebugger ((BTDebugViewModel)viewModel);
 
 				await Nav.PopAsync ();
 				await Nav.PushAsync (view);
-			} else if (viewModel.State == AppState.Detailed) {
+			} else if (viewModel.State == AppState.Overview) {
 				var vm = (OverviewViewModel)viewModel;
 				Page view = new SensorOverview (vm);
 				await Nav.PopAsync ();

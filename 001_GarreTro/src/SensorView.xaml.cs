@@ -8,7 +8,7 @@ using System.Reactive.Disposables;
 using GarreTro.Core.Resx;
 using ReactiveUI;
 using System.Reactive.Linq;
-using static GarreTro.Core.SensorContract;
+using GarreTro.Core.SensorContract;
 using GarreTro.Core.Services;
 
 namespace GarreTro
@@ -18,6 +18,8 @@ namespace GarreTro
     {
         private readonly CompositeDisposable bindingsDisopsable = new CompositeDisposable();
         private ToolbarItem settingsToolbar;
+
+        public static readonly BindableProperty ViewModelProperty = BindableProperty.Create(nameof(ViewModel), typeof(OverviewViewModel), typeof(SensorDetails), null, BindingMode.OneWay);
 
         public SensorDetails(OverviewViewModel viewModel)
         {
@@ -53,14 +55,14 @@ namespace GarreTro
                     lblStatusHeader.Text = ViewModel.NotificationHeader;
                     lblStatus.Text = ViewModel.NotificationMessage;
 
-                    if (a == AlarmState.Good)
+                    if (a == AlarmState.None)
                     {
                         imgWarning.IsVisible = false;
                         imgDanger.IsVisible = false;
                         imgInfo.IsVisible = true;
                         imgOk.IsVisible = true;
                     }
-                    else if (a == AlarmState.Disabled)
+                    else if (a == AlarmState.Pre)
                     {
                         imgWarning.IsVisible = true;
                         imgDanger.IsVisible = false;
@@ -74,14 +76,14 @@ namespace GarreTro
                         imgInfo.IsVisible = false;
                         imgOk.IsVisible = false;
                     }
-                    else if (a == AlarmState.NotCalibrated)
+                    else if (a == AlarmState.High)
                     {
                         imgWarning.IsVisible = false;
                         imgDanger.IsVisible = true;
                         imgInfo.IsVisible = false;
                         imgOk.IsVisible = false;
                     }
-                    else if (a == AlarmState.LOWBATT)
+                    else if (a == AlarmState.TWA)
                     {
                         imgWarning.IsVisible = false;
                         imgDanger.IsVisible = true;

@@ -7,6 +7,7 @@
  */
 using System;
 using System.Linq;
+using System.Collections.ObjectModel;
 using ReactiveUI;
 using System.Reactive.Linq;
 using Plugin.BLE.Abstractions.Contracts;
@@ -23,8 +24,8 @@ namespace GarreTro.Core.Bluetooth
     {
         IBluetoothActivator activator;
         int scanTick;
-        public ReactiveList<ScanResults> ScanResults { get; set; }
-        public ReactiveList<UserError> UserErrors { get; set; }
+        public ObservableCollection<ScanResults> ScanResults { get; set; }
+        public ObservableCollection<UserError> UserErrors { get; set; }
         public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> Scan { get; private set; }
         public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> RequestBluetooth { get; private set; }
         public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> DownloadLog { get; private set; }
@@ -76,8 +77,8 @@ namespace GarreTro.Core.Bluetooth
             this.btStack = btStack;
             this.activator = activator;
             PrintDebug = true;
-            UserErrors = new ReactiveList<UserError>();
-            this.ScanResults = new ReactiveList<ScanResults>();
+            UserErrors = new ObservableCollection<UserError>();
+            this.ScanResults = new ObservableCollection<ScanResults>();
 
             // Return completes at once, so Concat emits the current IsOn first and then follows
             // the state stream; a new subscriber always gets a value without waiting for a change.

@@ -61,7 +61,7 @@ namespace GarreTro.Core.DataParser
                 // when earlier slots are dropped. Time is the local clock at the moment of
                 // parsing.
                 deviceData.Slot = i;                
-                if(deviceData.SensorConfig != SensorConfiguration.None)
+                if(deviceData.SensorConfig != SensorConfiguration.NoSensor)
                 {
                     deviceData.Time = DateTime.Now;
                     data.DeviceData.Add(deviceData);

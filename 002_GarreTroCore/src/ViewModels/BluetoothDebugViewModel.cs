@@ -1,5 +1,6 @@
 using System;
 using System.Reactive;
+using System.Collections.ObjectModel;
 using ReactiveUI;
 using Plugin.BLE;
 using Plugin.BLE.Abstractions;
@@ -44,7 +45,7 @@ namespace GarreTro.Core.ViewModels
 			set { this.RaiseAndSetIfChanged (ref servicesText, value); }
 		}
 
-		public ReactiveList<DeviceViewModel> Devices { get; set; }
+		public ObservableCollection<DeviceViewModel> Devices { get; set; }
 		public ReactiveCommand<Unit,Unit> Do { get; protected set;}
 		public ReactiveCommand<Unit,Unit> Reset { get; protected set;}
 
@@ -53,7 +54,7 @@ namespace GarreTro.Core.ViewModels
 			// Set longer scanning duration.
 			CrossBluetoothLE.Current.Adapter.ScanTimeout = 10 * 1000;
 
-			Devices = new ReactiveList<DeviceViewModel>();
+			Devices = new ObservableCollection<DeviceViewModel>();
 
 			// Download file when selecting devices
 			this.WhenAny(x => x.SelectedItem, x => x.GetValue())

@@ -316,7 +316,7 @@ namespace GarreTro.Core.ViewModels
             IScheduler s = scheduler == null ? RxApp.MainThreadScheduler : scheduler;
 
             // React to bluetooth state
-            hasBluetooth = btState.BluetoothOn.ObserveOn(s).ToProperty(this, x => x.HasBluetooth, true);
+            hasBluetooth = btState.BluetoothOn.ObserveOn(s).ToProperty(this, x => x.HasBluetooth, initialValue: true);
 
             // React to device scanning
             isScanning = btState.Scan.IsExecuting.ObserveOn(s).ToProperty(this, x => x.IsScanning);
@@ -567,7 +567,7 @@ namespace GarreTro.Core.ViewModels
                 return;
             }
 
-            IList<SensorChartData> chartData = sensorVM.ChartData;
+            List<SensorChartData> chartData = sensorVM.ChartData;
 
             // For subject, give title, and start-finish dates
             DateTime startDate = chartData[0].Date;

@@ -339,7 +339,7 @@ namespace GarreTro.Core.ViewModels
 	        }
 
 	        // set noalarm state colors
-	        if (sensorReadData.AlarmState == AlarmState.Noalarm)
+	        if (sensorReadData.AlarmState == AlarmState.None)
 	        {
 	            // The alarm checks are separate ifs on one state, so at most one of them runs. For
 	            // a TWA state none of them do, and StateCaption, Color and ValueColor keep their

@@ -8,7 +8,6 @@
  */
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
-using GarreTro.Core.Helpers;
 using ReactiveUI;
 
 namespace GarreTro.Core.ViewModels {
