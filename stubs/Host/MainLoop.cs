@@ -30,11 +30,7 @@ namespace GarreTro.Host
 
         public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
 
-        public void Post(Action action)
-        {
-            if (!queue.IsAddingCompleted)
-                queue.Add(action);
-        }
+        public void Post(Action action) => queue.Add(action);
 
         /// <summary>
         /// Runs the action on the main thread and waits for it; its exception is rethrown here.
@@ -85,17 +81,6 @@ namespace GarreTro.Host
             lock (timers)
                 timers.Remove(timer);
             timer.Dispose();
-        }
-
-        public void Stop()
-        {
-            queue.CompleteAdding();
-            lock (timers)
-            {
-                foreach (var timer in timers)
-                    timer.Dispose();
-                timers.Clear();
-            }
         }
 
         void Run()

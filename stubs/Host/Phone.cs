@@ -22,21 +22,28 @@ namespace GarreTro.Host
 {
     public sealed class Phone : IDisposable
     {
+        // A phone has one main thread for as long as the process lives, so the loop and the
+        // scheduler on it are shared by every app started here (tests start several in turn).
+        static readonly MainLoop loop = new MainLoop(e => current?.Fail(e));
+        static Phone current;
+
         readonly List<string> printed = new List<string>();
         readonly List<Exception> errors = new List<Exception>();
-        readonly MainLoop loop;
         readonly HashSet<NavigationPage> watched = new HashSet<NavigationPage>();
+        bool asleep;
+
+        static Phone()
+        {
+            // The app runs as on a phone even under a test runner; ReactiveUI would otherwise keep
+            // its unit-test schedulers, which run main-thread work on whatever thread asks.
+            Splat.ModeDetector.OverrideModeDetector(new PhoneMode());
+            RxApp.MainThreadScheduler = new SynchronizationContextScheduler(loop);
+        }
 
         Phone(string outbox)
         {
-            loop = new MainLoop(e =>
-            {
-                lock (errors)
-                    errors.Add(e);
-                Console.Error.WriteLine("error: " + e);
-            });
+            current = this;
             Device.PlatformServices = new PlatformServices(loop, Dispose);
-            RxApp.MainThreadScheduler = new SynchronizationContextScheduler(loop);
             Audio = new AudioService(Print);
             Speech = new SpeechRecognizer();
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResourcesProvider());
@@ -77,7 +84,7 @@ namespace GarreTro.Host
         {
             var phone = new Phone(outbox ?? Path.Combine(Directory.GetCurrentDirectory(), "outbox"));
             Surroundings.Apply(surroundings, CrossBluetoothLE.Current);
-            phone.loop.Invoke(() =>
+            loop.Invoke(() =>
             {
                 phone.App = new App();
                 phone.App.PropertyChanging += phone.MainPageChanging;
@@ -88,6 +95,13 @@ namespace GarreTro.Host
                 phone.App.SendStart();
             });
             return phone;
+        }
+
+        void Fail(Exception e)
+        {
+            lock (errors)
+                errors.Add(e);
+            Console.Error.WriteLine("error: " + e);
         }
 
         public void Print(string line)
@@ -116,16 +130,26 @@ namespace GarreTro.Host
             return true;
         }
 
-        public void Sleep() => Invoke(() => App.SendSleep());
+        public void Sleep()
+        {
+            asleep = true;
+            Invoke(() => App.SendSleep());
+        }
 
-        public void Resume() => Invoke(() => App.SendResume());
+        public void Resume()
+        {
+            asleep = false;
+            Invoke(() => App.SendResume());
+        }
 
+        /// <summary>
+        /// Sends the app to sleep, as when the phone leaves it.
+        /// </summary>
         public void Dispose()
         {
-            if (App != null)
-                Invoke(() => App.SendSleep());
+            if (App != null && !asleep)
+                Sleep();
             App = null;
-            loop.Stop();
         }
 
         void MainPageChanging(object sender, PropertyChangingEventArgs e)
@@ -180,5 +204,10 @@ namespace GarreTro.Host
             int index = stack.ToList().IndexOf(modal);
             return index > 0 ? stack[index - 1] : App.MainPage;
         }
+    }
+
+    class PhoneMode : Splat.IModeDetector
+    {
+        public bool? InUnitTestRunner() => false;
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using GarreTro.Core;
 using GarreTro.Core.Bluetooth;
@@ -218,11 +219,13 @@ namespace GarreTro.Tests
             var sensor = new SensorViewModel(SensorViewModel.ConstructSensorID(Device, 0), Device, "");
             var detail = new DetailViewModel(state, sensor, sensor.ID);
 
+            // The view model follows the scans on the main thread, which a phone started in an
+            // earlier test may be running.
             await state.Scan.Execute();
-            Assert.Equal(1.0f, detail.SelectedItem.SensorValue, 3);
+            Assert.True(SpinWait.SpinUntil(() => detail.SelectedItem.SensorValue == 1.0f, 2000));
             await state.Scan.Execute();
+            Assert.True(SpinWait.SpinUntil(() => detail.SelectedItem.AlarmState == AlarmState.Pre, 2000));
             Assert.Equal(2.0f, detail.SelectedItem.SensorValue, 3);
-            Assert.Equal(AlarmState.Pre, detail.SelectedItem.AlarmState);
         }
 
         [Fact]

@@ -76,8 +76,11 @@ namespace GarreTro.Core.Services
 								preTimer = Observable.Timer(DateTime.Now, TimeSpan.FromSeconds(Config.PreAlarmPeriod), RxApp.MainThreadScheduler)
 								               .Subscribe(z =>
 								   {
-									   audio.SetVolume(1.0f);
-									   audio.Play(Config.PreAlarmAudio);
+									   if (ScanSettings.UseSoundAlarm)
+									   {
+									       audio.SetVolume(1.0f);
+									       audio.Play(Config.PreAlarmAudio);
+									   }
 									   vibrator.Vibrate(Config.AlarmVibrationLength);
 								   });
 							}
@@ -89,8 +92,11 @@ namespace GarreTro.Core.Services
 								twaTimer = Observable.Timer(DateTime.Now, TimeSpan.FromSeconds(Config.TwaAlarmPeriod), RxApp.MainThreadScheduler)
 									.Subscribe(z =>
 										{
-											audio.SetVolume(1.0f);
-											audio.Play(Config.TwaAlarmAudio);
+											if (ScanSettings.UseSoundAlarm)
+											{
+												audio.SetVolume(1.0f);
+												audio.Play(Config.TwaAlarmAudio);
+											}
 											vibrator.Vibrate(Config.AlarmVibrationLength);
 										});
 							}
@@ -102,8 +108,11 @@ namespace GarreTro.Core.Services
 								highTimer = Observable.Timer(DateTime.Now, TimeSpan.FromSeconds(Config.HighAlarmPeriod), RxApp.MainThreadScheduler)
 									.Subscribe(z =>
 									{
-										audio.SetVolume(1.0f);
-										audio.Play(Config.HighAlarmAudio);
+										if (ScanSettings.UseSoundAlarm)
+										{
+											audio.SetVolume(1.0f);
+											audio.Play(Config.HighAlarmAudio);
+										}
 										vibrator.Vibrate(Config.AlarmVibrationLength);
 									});
 							}

@@ -261,6 +261,7 @@ namespace GarreTro.Core.ViewModels
         BluetoothState btState;
         INavigator navigator;
         IMailService mailService;
+        IAudioService audio;
         ISpeechRecognizer speech;
         IDisposable speechToken;
 
@@ -302,6 +303,7 @@ namespace GarreTro.Core.ViewModels
             notificationColor = "363636";
 
             this.mailService = mailService;
+            this.audio = audio;
 
             this.runner = runner;
             this.stack = stack;
@@ -413,6 +415,7 @@ namespace GarreTro.Core.ViewModels
                         }
                     }
 
+                    IsSoundWarning = audio.GetVolume() < Config.VolumeThreshold;
                     ScanTick++; // This is needed as it only changes when user goes to other tabs
                 }, 
                 (Exception x) =>
