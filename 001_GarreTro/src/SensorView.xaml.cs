@@ -105,6 +105,7 @@ namespace GarreTro
             var sensorItem = ((sender as Image).BindingContext) as SensorViewModel;
 
             sensorItem.IsEditingDescription = !sensorItem.IsEditingDescription;
+            ViewModel.AddNotes(sensorItem);
         }
 
         private void OnEmailTapped(object sender, EventArgs args)
@@ -165,7 +166,6 @@ namespace GarreTro
                 btnCancel.IsEnabled = false;
 
                 await vm.CancelDownload();
-                await navigation.PopModalAsync();
                 tcs.SetResult(false);
             };
 

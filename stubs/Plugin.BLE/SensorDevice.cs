@@ -4,7 +4,8 @@
  * 569a2000-... notifies, RX 569a2001-... is written). Each command written to RX ends with '\r'
  * and is answered through a TX notification after the write: "*" gives "ok\r"; "p<slot>" two
  * bytes, low first, the newest record's address + 2; "r<slot><address, 3 digits>" the 16-byte
- * record stored there (zeros where none); "d" nothing. Logs holds each slot's records, oldest
+ * record stored there (zeros where none); "d" nothing. Like a real link, an answer takes one
+ * connection interval (8 ms) to arrive. Logs holds each slot's records, oldest
  * first, at addresses 0, 1, 2 ...
  */
 using System;
@@ -23,6 +24,7 @@ namespace Plugin.BLE
         static readonly Guid SerialPortService = Guid.Parse("569a1101-b87f-490c-92cb-11ba5ea5167c");
         static readonly Guid SerialPortTx = Guid.Parse("569a2000-b87f-490c-92cb-11ba5ea5167c");
         static readonly Guid SerialPortRx = Guid.Parse("569a2001-b87f-490c-92cb-11ba5ea5167c");
+        const int ConnectionInterval = 8;
 
         readonly Characteristic tx;
         readonly IService serialPort;
@@ -74,7 +76,7 @@ namespace Plugin.BLE
                 var answer = Answer(text.Substring(0, end));
                 text = text.Substring(end + 1);
                 if (answer != null)
-                    Task.Run(() => tx.Notify(answer));
+                    Task.Delay(ConnectionInterval).ContinueWith(_ => tx.Notify(answer));
             }
             received.Clear().Append(text);
         }
