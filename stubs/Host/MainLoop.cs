@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 namespace GarreTro.Host
@@ -52,7 +53,7 @@ namespace GarreTro.Host
                 done.Wait();
             }
             if (error != null)
-                throw error;
+                ExceptionDispatchInfo.Capture(error).Throw();
             return result;
         }
 

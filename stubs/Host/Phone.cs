@@ -44,6 +44,8 @@ namespace GarreTro.Host
         {
             current = this;
             Device.PlatformServices = new PlatformServices(loop, Dispose);
+            Device.Info = new ScreenInfo();
+            Device.SetIdiom(TargetIdiom.Phone);
             Audio = new AudioService(Print);
             Speech = new SpeechRecognizer();
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResourcesProvider());
@@ -168,6 +170,11 @@ namespace GarreTro.Host
         {
             Watch(page);
             page?.SendAppearing();
+            if (page is MasterDetailPage md)
+            {
+                md.Master.SendAppearing();
+                md.Detail.SendAppearing();
+            }
         }
 
         /// <summary>

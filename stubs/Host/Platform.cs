@@ -1,6 +1,6 @@
 /*
  * Part of the phone stand-in: what Xamarin.Forms asks of the platform (Device.PlatformServices,
- * the animation ticker and the system resources). The phone runs Android; nothing is drawn, so
+ * the animation ticker, the screen and the system resources). The phone runs Android; nothing is drawn, so
  * measuring gives no size and named sizes and colours come from fixed tables of this stand-in.
  */
 using System;
@@ -98,6 +98,16 @@ namespace GarreTro.Host
             timer?.Dispose();
             timer = null;
         }
+    }
+
+    /// <summary>
+    /// The screen of a common phone in portrait.
+    /// </summary>
+    class ScreenInfo : DeviceInfo
+    {
+        public override Size PixelScreenSize => new Size(1080, 1920);
+        public override Size ScaledScreenSize => new Size(411, 731);
+        public override double ScalingFactor => 2.625;
     }
 
     class SystemResourcesProvider : ISystemResourcesProvider

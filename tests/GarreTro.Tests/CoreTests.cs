@@ -172,6 +172,24 @@ namespace GarreTro.Tests
             Assert.Equal(AlarmState.None, state.AlarmState);
         }
 
+        [Fact]
+        public void ScanIsAllowedUntilADeviceConnectsAndAgainAfterItDisconnects()
+        {
+            var radio = Plugin.BLE.CrossBluetoothLE.Current;
+            var device = new Plugin.BLE.SensorDevice(Guid.NewGuid(), "sniffer", Frame(AlarmState.None, AlarmState.None));
+            radio.InRange.Clear();
+            radio.InRange.Add(device);
+            var stack = new BluetoothStack();
+            var scan = (System.Windows.Input.ICommand)new BluetoothState(stack, null).Scan;
+
+            Assert.True(SpinWait.SpinUntil(() => scan.CanExecute(null), 2000));
+            stack.ConnectDevice(device).Wait();
+            Assert.True(SpinWait.SpinUntil(() => !scan.CanExecute(null), 2000));
+            stack.DisconnectDevice(device).Wait();
+            Assert.True(SpinWait.SpinUntil(() => scan.CanExecute(null), 2000));
+            stack.Dispose();
+        }
+
         [Theory]
         [InlineData(SensorConfiguration.CO2Sensor, AlarmState.None, "Co2", "TWA 5000 ppm", "bbeb0a", "0c8ed2", "bbeb0a")]
         [InlineData(SensorConfiguration.CO2Sensor, AlarmState.Pre, "Co2", "WARNING", "e9e20b", "e9e20b", "bbeb0a")]

@@ -164,7 +164,7 @@ namespace GarreTro.Core.Bluetooth
                 }
                 ScanTick++;
                 AlarmState = topAlarm;
-            }, this.ConnectStream.Select(x => !x));
+            }, this.ConnectStream.StartWith(false).Select(x => !x));
 
             // IsScanning stays true for the whole command run, including the awaited
             // btStack.Scan().
