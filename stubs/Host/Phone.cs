@@ -1,10 +1,11 @@
 /*
  * The phone stand-in: starts the real App headless. It sets Device.PlatformServices and the
  * DependencyService stand-ins, runs one main loop for the UI thread (RxApp.MainThreadScheduler
- * posts to it too), puts the devices of the surroundings in range of the radio stand-in, creates
- * the App and sends Start. As a phone's renderer does, it sends Appearing to the page shown and
- * Disappearing to the page left on start and on each push or pop, modal too. Tests use the same
- * entry points: Start, Invoke, WaitFor, Sleep, Resume and Dispose.
+ * posts to it too), hands that loop to the radio stand-in as the thread its scans report on, puts
+ * the devices of the surroundings in range of the radio stand-in, creates the App and sends Start.
+ * As a phone's renderer does, it sends Appearing to the page shown and Disappearing to the page
+ * left on start and on each push or pop, modal too. Tests use the same entry points: Start,
+ * Invoke, WaitFor, Sleep, Resume and Dispose.
  */
 using System;
 using System.Collections.Generic;
@@ -84,6 +85,7 @@ namespace GarreTro.Host
         public static Phone Start(string surroundings, string outbox = null)
         {
             var phone = new Phone(outbox ?? Path.Combine(Directory.GetCurrentDirectory(), "outbox"));
+            CrossBluetoothLE.Current.MainThread = loop;
             Surroundings.Apply(surroundings, CrossBluetoothLE.Current);
             loop.Invoke(() =>
             {

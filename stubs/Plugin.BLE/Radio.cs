@@ -3,12 +3,15 @@
  * CrossBluetoothLE.Current is the one radio: it is on or off, and switching it raises StateChanged.
  * Whoever plays the surroundings (the host from its input file, tests directly) puts devices in
  * InRange. A scan while the radio is on reports every device in range once through
- * DeviceDiscovered; while it is off it finds nothing. Connect and disconnect raise DeviceConnected
- * and DeviceDisconnected.
+ * DeviceDiscovered; while it is off it finds nothing. As a phone's radio does, it reports them on
+ * the main thread once the host has handed it one (MainThread), and the scan's task completes after
+ * they were reported; without one it reports them on the thread that started the scan. Connect and
+ * disconnect raise DeviceConnected and DeviceDisconnected.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Plugin.BLE.Abstractions;
 using Plugin.BLE.Abstractions.Contracts;
@@ -35,6 +38,12 @@ namespace Plugin.BLE
         public bool IsOn => State == BluetoothState.On;
 
         public IAdapter Adapter => adapter;
+
+        /// <summary>
+        /// The phone's main thread, on which scans report the devices they find; null reports them
+        /// on the scanning thread.
+        /// </summary>
+        public SynchronizationContext MainThread { get; set; }
 
         /// <summary>
         /// The devices a scan can find; change it only while no scan runs.
@@ -73,6 +82,31 @@ namespace Plugin.BLE
 
         public Task StartScanningForDevicesAsync()
         {
+            var main = radio.MainThread;
+            if (main == null || SynchronizationContext.Current == main)
+            {
+                Discover();
+                return Task.CompletedTask;
+            }
+            IsScanning = true;
+            var done = new TaskCompletionSource<bool>();
+            main.Post(_ =>
+            {
+                try
+                {
+                    Discover();
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            }, null);
+            return done.Task;
+        }
+
+        void Discover()
+        {
             IsScanning = true;
             try
             {
@@ -86,7 +120,6 @@ namespace Plugin.BLE
             {
                 IsScanning = false;
             }
-            return Task.CompletedTask;
         }
 
         public Task StopScanningForDevicesAsync()
