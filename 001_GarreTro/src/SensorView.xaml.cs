@@ -105,7 +105,8 @@ namespace GarreTro
             var sensorItem = ((sender as Image).BindingContext) as SensorViewModel;
 
             sensorItem.IsEditingDescription = !sensorItem.IsEditingDescription;
-            ViewModel.AddNotes(sensorItem);
+            if (sensorItem.IsEditingDescription)
+                ViewModel.AddNotes(sensorItem);
         }
 
         private void OnEmailTapped(object sender, EventArgs args)

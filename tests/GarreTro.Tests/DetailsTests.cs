@@ -131,9 +131,23 @@ namespace GarreTro.Tests
             Phone.Invoke(() => Phone.Speech.Hear("Near the boiler"));
             Assert.Equal("Near the boiler", Phone.Invoke(() => Find<Editor>(details).Text));
 
+            // A second dictation in the same run reaches the other sensor, not the closed editor.
+            TapImage(details, "ic_keyboard_voice_black_24dp.png");
+            Phone.Invoke(() => Nav.PopAsync());
+            Assert.True(WaitFor(() => Shown == Overview));
+            var other = OpenDetails(0);
+            TapImage(other, "ic_keyboard_voice_black_24dp.png");
+            Phone.Invoke(() => Phone.Speech.Hear("By the door"));
+            Assert.Equal("By the door", Phone.Invoke(() => Find<Editor>(other).Text));
+            Assert.Equal("Near the boiler", Phone.Invoke(() => Find<Editor>(details).Text));
+
             Restart(NoAlarm);
             details = OpenDetails(1);
             Assert.True(Phone.Invoke(() => Find<Label>(details, x => x.Text == "Near the boiler").IsVisible));
+            Phone.Invoke(() => Nav.PopAsync());
+            Assert.True(WaitFor(() => Shown == Overview));
+            details = OpenDetails(0);
+            Assert.True(Phone.Invoke(() => Find<Label>(details, x => x.Text == "By the door").IsVisible));
         }
     }
 }

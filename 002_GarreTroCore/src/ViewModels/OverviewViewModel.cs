@@ -446,7 +446,7 @@ namespace GarreTro.Core.ViewModels
                 {
                     if (speech.IsSupported)
                     {
-                        speechToken = speech.ListenUntilPause().Subscribe(x =>
+                        speechToken = speech.ListenUntilPause().Finally(() => speechToken = null).Subscribe(x =>
                         {
                             sensorViewModel.Description = x;
                         });
