@@ -11,7 +11,7 @@ namespace GarreTro
 	{
 		readonly CompositeDisposable bindingsDisopsable = new CompositeDisposable();
 		public static readonly BindableProperty ViewModelProperty=
-			BindableProperty.Create(nameof(ViewModel), typeof(OverviewViewModel), typeof(SensorOverview), null, BindingMode.OneWay);
+			BindableProperty.Create(nameof(ViewModel), typeof(OverviewViewModel), typeof(MainPage), null, BindingMode.OneWay);
 
 		public OverviewViewModel ViewModel
 		{

@@ -113,10 +113,12 @@ namespace GarreTro
 
                 }).DisposeWith(bindingsDisopsable);
 
-            lstDevices.ItemSelected += (sender, e) => {
+            EventHandler<SelectedItemChangedEventArgs> clearSelection = (sender, e) => {
                 var listView = (ListView)sender;
                 listView.SelectedItem = null;
             };
+            lstDevices.ItemSelected += clearSelection;
+            Disposable.Create(() => lstDevices.ItemSelected -= clearSelection).DisposeWith(bindingsDisopsable);
         }
         void HandleChartTap(object sender, EventArgs args)
         {
@@ -215,6 +217,7 @@ namespace GarreTro
             };
             btnSave.Clicked += async (s, e) =>
             {
+                btnSave.IsEnabled = false;
                 var result = txtInput.Text;
                 await navigation.PopModalAsync();
                 tcs.SetResult(result);

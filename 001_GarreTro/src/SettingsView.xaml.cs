@@ -15,7 +15,7 @@ namespace GarreTro
     {
         private readonly CompositeDisposable bindingsDisopsable = new CompositeDisposable();
 
-        public static readonly BindableProperty ViewModelProperty = BindableProperty.Create("ViewModel", typeof(SettingsViewModel), typeof(SensorOverview), default(SettingsViewModel), BindingMode.OneWay);
+        public static readonly BindableProperty ViewModelProperty = BindableProperty.Create("ViewModel", typeof(SettingsViewModel), typeof(SettingsView), default(SettingsViewModel), BindingMode.OneWay);
 
         /// <summary>
         /// Constructor for SettingsView

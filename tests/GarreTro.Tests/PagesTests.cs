@@ -86,6 +86,25 @@ namespace GarreTro.Tests
         }
 
         [Fact]
+        public void InputBoxReturnsTheTextSavedOnce()
+        {
+            Start(NoAlarm);
+            var result = Phone.Invoke(() => SensorOverview.InputBox("Name", "old", Nav.Navigation));
+            Phone.Invoke(() =>
+            {
+                Find<Editor>(Shown).Text = "new";
+                var save = Find<Button>(Shown, x => x.Text == Core.Resx.AppResources.PopSaveText);
+                // A quick second tap reaches the button only while it is enabled.
+                for (int i = 0; i < 2; i++)
+                    if (save.IsEnabled)
+                        save.SendClicked();
+            });
+
+            Assert.True(WaitFor(() => result.IsCompleted && Shown == Overview));
+            Assert.Equal("new", result.Result);
+        }
+
+        [Fact]
         public void LoggerWritesEachMessageWithItsTag()
         {
             var output = new StringWriter();
