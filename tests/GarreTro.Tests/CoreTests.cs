@@ -63,6 +63,9 @@ namespace GarreTro.Tests
             var data = new DeviceDataParser().ParseData(new byte[] { 0x43, 0xE9, 0x2C, 0x00, 0x00, 0x00, 0x81, 0x05, 0xDC }, 0, false).DeviceData;
             Assert.Equal(new[] { 0, 2 }, data.Select(x => x.Slot));
             Assert.Equal(1.5f, data[1].SensorValue, 3);
+
+            // A frame cut inside a slot yields only its whole slots.
+            Assert.Single(new DeviceDataParser().ParseData(new byte[] { 0x77, 0x00, 0x43, 0xE9, 0x2C, 0x81 }, 0, true).DeviceData);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using GarreTro.Core;
 using GarreTro.Core.DataParser;
 using GarreTro.Core.Resx;
 using GarreTro.Core.ViewModels;
@@ -94,8 +95,53 @@ namespace GarreTro.Tests
 
             Assert.True(WaitFor(() => !ViewModel.IsDownloading && Shown == details));
             Assert.Empty(Phone.Invoke(() => ViewModel.SelectedItem.ChartData));
+            Assert.Empty(Phone.Invoke(() => ViewModel.UserErrors));
             int tick = Phone.Invoke(() => ViewModel.ScanTick);
             Assert.True(WaitFor(() => ViewModel.ScanTick > tick + 1));
+        }
+
+        [Fact]
+        public void DownloadFailuresAreReportedAndFillNoChart()
+        {
+            Start(WithHistory);
+            var details = OpenDetails(0);
+            var device = Phone.Radio.InRange[0];
+            Func<int> points = () => ViewModel.SelectedItem.ChartData.Count;
+
+            // The device drops the link during the download.
+            TapImage(details, "ic_file_download_black_24dp.png");
+            Assert.True(WaitFor(() => ViewModel.DownloadProgress > 0.1f));
+            Phone.Invoke(() => Phone.Radio.Adapter.DisconnectDeviceAsync(device));
+            Assert.True(WaitFor(() => ViewModel.UserErrors.Count == 1 && Shown == details));
+            Assert.Equal(0, Phone.Invoke(points));
+
+            // The device is out of range when the download starts.
+            Phone.Invoke(() => Phone.Radio.InRange.Clear());
+            TapImage(details, "ic_file_download_black_24dp.png");
+            Assert.True(WaitFor(() => ViewModel.UserErrors.Count == 2 && Shown == details));
+            Assert.Equal(0, Phone.Invoke(points));
+        }
+
+        [Fact]
+        public void DownloadClosesThePopupWhileTheDeviceKeepsAdvertisingConnectable()
+        {
+            Start(WithHistory);
+            var details = OpenDetails(0);
+            var threshold = Config.TimeoutThreshold;
+            try
+            {
+                Config.TimeoutThreshold = 1;
+                ((SensorDevice)Phone.Radio.InRange[0]).AdvertisementRecords[0] =
+                    new AdvertisementRecord(AdvertisementRecordType.ManufacturerSpecificData, new byte[] { 1, 2, 3 });
+                int tick = Phone.Invoke(() => ViewModel.ScanTick);
+                Assert.True(WaitFor(() => ViewModel.ScanTick > tick));
+
+                Assert.Equal(448 * 3, Download(details).ChartData.Count);
+            }
+            finally
+            {
+                Config.TimeoutThreshold = threshold;
+            }
         }
 
         [Fact]

@@ -166,7 +166,10 @@ namespace GarreTro.Tests
                 var switches = Descendants(Shown).OfType<Switch>().ToList();
                 Assert.Equal(4, switches.Count);
                 Assert.All(switches, x => Assert.True(x.IsToggled));
+                var changed = new System.Collections.Generic.List<string>();
+                ((SettingsView)Shown).ViewModel.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
                 Find<Switch>(Shown, x => x.StyleId == "cHighAlarm").IsToggled = false;
+                Assert.Contains(nameof(SettingsViewModel.UseHighAlarm), changed);
             });
             Assert.False(ScanSettings.UseHighAlarm);
             Assert.True(WaitFor(() => !ViewModel.HasNotifications));

@@ -45,7 +45,7 @@ namespace GarreTro.Core.Bluetooth
 			/// 1819 rather than sitting in numeric order.
 			/// </summary>
 			public static readonly Guid DEVICE_INFORMATION = Guid.Parse("0000180a-0000-1000-8000-00805f9b34fb");
-			public static readonly Guid USER_DATA = Guid.Parse("0000180c-0000-1000-8000-00805f9b34fb");
+			public static readonly Guid USER_DATA = Guid.Parse("0000181c-0000-1000-8000-00805f9b34fb");
 			public static readonly Guid HEART_RATE = Guid.Parse("0000180d-0000-1000-8000-00805f9b34fb");
 			public static readonly Guid PHONE_ALERT_STATUS_SERVICE = Guid.Parse("0000180e-0000-1000-8000-00805f9b34fb");
 			public static readonly Guid BATTERY = Guid.Parse("0000180f-0000-1000-8000-00805f9b34fb");

@@ -59,8 +59,8 @@ namespace GarreTro.Core.Bluetooth
             int indexOf = mBufferData.ToString().IndexOf(searchFor);
             if (indexOf != -1)
             {
-                dest.Append(mBufferData.ToString().Substring(0, indexOf + 1));
-                mBufferData.Remove(0, indexOf + 1);
+                dest.Append(mBufferData.ToString().Substring(0, indexOf + searchFor.Length));
+                mBufferData.Remove(0, indexOf + searchFor.Length);
                 return dest.Length;
             }
 

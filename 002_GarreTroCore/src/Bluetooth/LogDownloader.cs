@@ -70,6 +70,8 @@ namespace GarreTro.Core.Bluetooth
             float progress = 0;
             try
             {
+                CrossBluetoothLE.Current.Adapter.DeviceDisconnected += Adapter_DeviceDisconnected;
+                CrossBluetoothLE.Current.Adapter.DeviceConnected += Adapter_DeviceConnected;
                 await stack.StopScan();
 
                 TaskCompletionSource<bool> connectTCS = new TaskCompletionSource<bool>();
@@ -81,9 +83,9 @@ namespace GarreTro.Core.Bluetooth
 
                         connectTCS.SetResult(true);
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
-                        connectTCS.SetResult(false);
+                        connectTCS.SetException(e);
 
                     }
                 });
@@ -92,14 +94,21 @@ namespace GarreTro.Core.Bluetooth
                 TaskCompletionSource<IService> servicesTCS = new TaskCompletionSource<IService>();
                 runner.Run(async () =>
                 {
-                    var services = await device.GetServicesAsync();
-                    if (services != null)
+                    try
                     {
-                        servicesTCS.SetResult(services.Where(x => x.Id == VirtualSerialPortDeviceIDs.VSP_SERVICE).Select(x => x).FirstOrDefault());
+                        var services = await device.GetServicesAsync();
+                        if (services != null)
+                        {
+                            servicesTCS.SetResult(services.Where(x => x.Id == VirtualSerialPortDeviceIDs.VSP_SERVICE).Select(x => x).FirstOrDefault());
+                        }
+                        else
+                        {
+                            servicesTCS.SetResult(null);
+                        }
                     }
-                    else
+                    catch (Exception e)
                     {
-                        servicesTCS.SetResult(null);
+                        servicesTCS.SetException(e);
                     }
                 });
                 mService = await servicesTCS.Task;
@@ -177,10 +186,10 @@ namespace GarreTro.Core.Bluetooth
 
                 }
             }
-            catch (DeviceConnectionException)
+            catch (DeviceConnectionException) when (abort)
             {
             }
-            catch (Exception)
+            catch (Exception) when (abort)
             {
             }
             finally
@@ -206,6 +215,9 @@ namespace GarreTro.Core.Bluetooth
         {
             isConnected = false;
             IsRunning = false;
+            state = ReadState.None;
+            getDataTCS?.TrySetResult(false);
+            memoryReadResults?.TrySetCanceled();
         }
 
         private void Adapter_DeviceConnected(object sender, DeviceEventArgs e)
@@ -297,18 +309,25 @@ namespace GarreTro.Core.Bluetooth
                 var writeBytes = UTF8Encoding.UTF8.GetBytes(bytes);
                 runner.Run(async () =>
                 {
-                    bool res = await writeCharacteristic.WriteAsync(writeBytes);
-                    if (res)
+                    try
                     {
-                        tcs.SetResult(true);
-                    }
-                    else
-                    {
-                        tcs.SetResult(false);
+                        bool res = await writeCharacteristic.WriteAsync(writeBytes);
+                        if (res)
+                        {
+                            tcs.SetResult(true);
+                        }
+                        else
+                        {
+                            tcs.SetResult(false);
 
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        tcs.SetException(e);
                     }
                 });
-                await tcs.Task;
+                return await tcs.Task;
             }
             return false;
         }

@@ -35,13 +35,13 @@ namespace GarreTro.Core.DataParser
                 index += 2;
             }
             
-            // A slot is read only while its start index is inside the array, so a shorter frame
+            // A slot is read only while its three bytes are inside the array, so a shorter frame
             // yields fewer slots; with the prefix, 26 bytes from offset 0 fill all eight.
             for (int i = 0; i < 8; i++)
             {
                 byte[] bytes = new byte[3];
 
-                if(index < bytedata.Length)
+                if(index + 2 < bytedata.Length)
                 {
                     bytes[0] = bytedata[index++];
                     bytes[1] = bytedata[index++];

@@ -20,7 +20,7 @@ namespace GarreTro.Core.Services
 
 		public void Stop()
 		{ 
-			subscription.Dispose();
+			subscription?.Dispose();
 			subscription = null;
 
 			audio.Stop();

@@ -28,6 +28,7 @@ namespace GarreTro.Core.ViewModels
         public DeviceScanViewModel (Guid guid)
         {
             DeviceID = guid;
+            base.PropertyChanged += (s, e) => PropertyChanged?.Invoke(this, e);
         }
 
         public Guid DeviceID { get; set; }
@@ -59,7 +60,8 @@ namespace GarreTro.Core.ViewModels
 
         /// <summary>
         /// Listing INotifyPropertyChanged again maps the interface to this event, so interface
-        /// subscribers receive both property notifications raised here.
+        /// subscribers receive both property notifications raised here and, relayed from the
+        /// collection, its Count and indexer changes.
         /// </summary>
         public event PropertyChangedEventHandler PropertyChanged;
     }

@@ -473,7 +473,8 @@ namespace GarreTro.Core.ViewModels
                 downloader = null;
                 btState.IsDownloading = false;
                 IsDownloading = false;
-                while (dev.Data.CanConnect)
+                DateTime waitStart = DateTime.Now;
+                while (dev != null && dev.Data.CanConnect && (DateTime.Now - waitStart).TotalSeconds < Config.TimeoutThreshold)
                 {
                     await Task.Delay(100);
                 }
@@ -513,6 +514,10 @@ namespace GarreTro.Core.ViewModels
                 {
                     DownloadProgress = x;
                 });
+                if (storage == null) // cancelled
+                {
+                    return;
+                }
 
                 List<SensorChartData> l = new List<SensorChartData>();
 
@@ -541,9 +546,10 @@ namespace GarreTro.Core.ViewModels
 
                 sensorVM.ChartData = l;
             }
-            catch (Exception)
+            catch (Exception x)
             {
                 IsDownloading = false;
+                UserErrors.Add(new UserError() { Message = x.Message });
             }
             finally
             {
@@ -552,7 +558,8 @@ namespace GarreTro.Core.ViewModels
                 downloader = null;
                 btState.IsDownloading = false;
                 IsDownloading = false;
-                while (dev.Data.CanConnect)
+                DateTime waitStart = DateTime.Now;
+                while (dev != null && dev.Data.CanConnect && (DateTime.Now - waitStart).TotalSeconds < Config.TimeoutThreshold)
                 {
                     await Task.Delay(100);
                 }

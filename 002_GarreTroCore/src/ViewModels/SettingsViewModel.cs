@@ -2,9 +2,9 @@
  * Exposes the four alarm switches to the settings page and keeps them in the persisted
  * ScanSettings store. Each getter reads the store directly, so the page shows the saved value even
  * on a fresh view model. Each setter writes to the store first and then raises the change
- * notification. The private fields are never read by the getters and serve only as the ref target
- * of RaiseAndSetIfChanged. Setters are protected, so only this class or a subclass can change a
- * value.
+ * notification. The private fields are never read by the getters; they start at the saved values
+ * and serve as the ref target of RaiseAndSetIfChanged, so each real change is notified. Setters
+ * are protected, so only this class or a subclass can change a value.
  */
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
@@ -13,10 +13,10 @@ using ReactiveUI;
 namespace GarreTro.Core.ViewModels {
     public class SettingsViewModel : ReactiveObject, IPageViewModel {
 
-        private bool usePreAlarm;
-        private bool useHighAlarm;
-        private bool useSoundAlarm;
-        private bool useTWAAlarm;
+        private bool usePreAlarm = ScanSettings.UsePreAlarm;
+        private bool useHighAlarm = ScanSettings.UseHighAlarm;
+        private bool useSoundAlarm = ScanSettings.UseSoundAlarm;
+        private bool useTWAAlarm = ScanSettings.UseTWAAlarm;
 
         /// <summary>
         /// A fixed value that identifies this view model as the settings page.
