@@ -553,7 +553,7 @@ namespace GarreTro
             Grid.SetColumn(lstDevices, 0);
             lstDevices.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsDownloading", BindingMode.OneWay, booleanInverter));
             lstDevices.GroupHeaderTemplate = new DataTemplate(CreateDeviceCell);
-            lstDevices.ItemTemplate = new DataTemplate(new DeviceTemplateLoader { root = this }.LoadDataTemplate);
+            lstDevices.ItemTemplate = new DataTemplate(new SensorCellTemplate { root = this }.LoadDataTemplate);
             mainGrid.Children.Add(lstDevices);
 
             // Contact indicator
@@ -651,7 +651,7 @@ namespace GarreTro
 
         private List<SensorViewModel> sensors_altitudeOrder;
 
-		private sealed partial class DeviceTemplateLoader
+		private sealed partial class SensorCellTemplate
 		{
 			internal SensorOverview root;
 			static readonly Color DarkText = Color.FromRgb (54, 54, 54);

@@ -136,7 +136,7 @@ namespace GarreTro
         {
             var tcs = new TaskCompletionSource<bool>();
             
-            Label cb = new Label
+            Label titleLabel = new Label
             {
                 Text = title,
                 HorizontalOptions = LayoutOptions.Center,
@@ -145,14 +145,14 @@ namespace GarreTro
                 VerticalOptions = LayoutOptions.Center,
             };
 
-            ProgressBar xbindingBar = new ProgressBar
+            ProgressBar progressBar = new ProgressBar
             {
                 Margin = new Thickness(40, 40),
                 VerticalOptions = LayoutOptions.Center,
             };
 
-            xbindingBar.BindingContext = vm;
-            xbindingBar.SetBinding(ProgressBar.ProgressProperty, "DownloadProgress");
+            progressBar.BindingContext = vm;
+            progressBar.SetBinding(ProgressBar.ProgressProperty, "DownloadProgress");
 
             Button btnCancel = new Button
             {
@@ -186,8 +186,8 @@ namespace GarreTro
                 Width = new GridLength(1, GridUnitType.Star)
             });
 
-            oPopupObj.Children.Add(cb, 0, 0);
-            oPopupObj.Children.Add(xbindingBar, 0, 0);
+            oPopupObj.Children.Add(titleLabel, 0, 0);
+            oPopupObj.Children.Add(progressBar, 0, 0);
             oPopupObj.Children.Add(btnCancel, 0, 0);
 
             var oPopup = new ContentPage()

@@ -28,29 +28,29 @@ namespace GarreTro
 
 		private static void TickerChangedHandler(BindableObject bindable, object oldValue, object newValue)
 		{
-			var i = (TickerView)bindable;
+			var ticker = (TickerView)bindable;
 
 			var x = (int)newValue % 4;
 
 			var toAnimate = x == 0;
-			i.img0.IsVisible = false;
-			i.img0Active.IsVisible = true;
-			Animate(i.img0Active, toAnimate);
+			ticker.img0.IsVisible = false;
+			ticker.img0Active.IsVisible = true;
+			Animate(ticker.img0Active, toAnimate);
 
 			toAnimate = x == 1;
-			i.img1.IsVisible = false;
-			i.img1Active.IsVisible = true;
-			Animate(i.img1Active, toAnimate);;
+			ticker.img1.IsVisible = false;
+			ticker.img1Active.IsVisible = true;
+			Animate(ticker.img1Active, toAnimate);;
 
 			toAnimate = x == 2;
-			i.img2.IsVisible = false;
-			i.img2Active.IsVisible = true;
-			Animate(i.img2Active, toAnimate);
+			ticker.img2.IsVisible = false;
+			ticker.img2Active.IsVisible = true;
+			Animate(ticker.img2Active, toAnimate);
 
 			toAnimate = x == 3;
-			i.img3.IsVisible = false;
-			i.img3Active.IsVisible = true;
-			Animate(i.img3Active, toAnimate);
+			ticker.img3.IsVisible = false;
+			ticker.img3Active.IsVisible = true;
+			Animate(ticker.img3Active, toAnimate);
 		}
 
         private static void Animate(Image img, bool isActive)

@@ -27,19 +27,19 @@ namespace GarreTro.Core.DataParser
 
             // Bits 7 and 6 combine into a 0–3 code with bit 7 as the high bit. Code 0 matches no
             // branch and leaves SensorConfig unassigned.
-            byte hej = 0;
-            hej = BitOperator.SetBit(hej, 0, BitOperator.GetBit(bytedata[0], 6));
-            hej = BitOperator.SetBit(hej, 1, BitOperator.GetBit(bytedata[0], 7));
+            byte configCode = 0;
+            configCode = BitOperator.SetBit(configCode, 0, BitOperator.GetBit(bytedata[0], 6));
+            configCode = BitOperator.SetBit(configCode, 1, BitOperator.GetBit(bytedata[0], 7));
 
-            if(hej == 1)
+            if(configCode == 1)
             {
                 data.SensorConfig = SensorConfiguration.CO2Sensor;
             }
-            else if(hej == 2)
+            else if(configCode == 2)
             {
                 data.SensorConfig = SensorConfiguration.GatewaySensor;
             }
-            else if(hej == 3)
+            else if(configCode == 3)
             {
                 data.SensorConfig = SensorConfiguration.Lost; //SensorLost
             }
@@ -85,44 +85,44 @@ namespace GarreTro.Core.DataParser
             {
                 // The current value gathers bits 0–7 of byte 2 and bit 0 of byte 1, giving 0–511,
                 // which scales to 0–5.11.
-                int twaSensorValue = 0;
+                int currentValue = 0;
 
                 // Sensor value t_ppm_v (low byte)
                 if (BitOperator.GetBit(bytedata[2], 0))
                 {
-                    twaSensorValue |= 0x1;
+                    currentValue |= 0x1;
                 }
                 if (BitOperator.GetBit(bytedata[2], 1))
                 {
-                    twaSensorValue |= 0x2;
+                    currentValue |= 0x2;
                 }
                 if (BitOperator.GetBit(bytedata[2], 2))
                 {
-                    twaSensorValue |= 0x4;
+                    currentValue |= 0x4;
                 }
                 if (BitOperator.GetBit(bytedata[2], 3))
                 {
-                    twaSensorValue |= 0x8;
+                    currentValue |= 0x8;
                 }
                 if (BitOperator.GetBit(bytedata[2], 4))
                 {
-                    twaSensorValue |= 0x10;
+                    currentValue |= 0x10;
                 }
                 if (BitOperator.GetBit(bytedata[2], 5))
                 {
-                    twaSensorValue |= 0x20;
+                    currentValue |= 0x20;
                 }
                 if (BitOperator.GetBit(bytedata[2], 6))
                 {
-                    twaSensorValue |= 0x40;
+                    currentValue |= 0x40;
                 }
                 if (BitOperator.GetBit(bytedata[2], 7))
                 {
-                    twaSensorValue |= 0x80;
+                    currentValue |= 0x80;
                 }
                 if (BitOperator.GetBit(bytedata[1], 0))
                 {
-                    twaSensorValue |= 0x100;
+                    currentValue |= 0x100;
                 }
 
                 // The average takes its low seven bits from bits 1–7 of byte 1 and its bits 7–9
@@ -172,7 +172,7 @@ namespace GarreTro.Core.DataParser
                     averageValue |= 0x200;
                 }
                                 
-                data.SensorValue = balanceValues ? twaSensorValue / 100f : twaSensorValue;
+                data.SensorValue = balanceValues ? currentValue / 100f : currentValue;
                 data.SensorAverage = balanceValues ? averageValue * 10f : averageValue;
                 
 

@@ -11,7 +11,7 @@ namespace GarreTro.Core.ViewModels
 {
 	public class BTDebugViewModel : ReactiveObject, IPageViewModel
 	{
-		private DeviceViewModel selectedITem;
+		private DeviceViewModel selectedItem;
 		private string inputText;
 		private string outputText;
 		private string servicesText;
@@ -26,8 +26,8 @@ namespace GarreTro.Core.ViewModels
 
 		public DeviceViewModel SelectedItem
 		{
-			get { return selectedITem; }
-			set { this.RaiseAndSetIfChanged(ref selectedITem, value); }
+			get { return selectedItem; }
+			set { this.RaiseAndSetIfChanged(ref selectedItem, value); }
 		}
 		public string InputText
 		{
@@ -73,8 +73,8 @@ namespace GarreTro.Core.ViewModels
 			// Request services when connected
 			stack.ConnectStream.Subscribe(async x =>
 			{
-				var z = await x.GetServicesAsync();
-				foreach(var i in z)
+				var services = await x.GetServicesAsync();
+				foreach(var i in services)
 				{
 				}
 

@@ -27,17 +27,17 @@ namespace GarreTro.Core.ViewModels
         public ObservableCollection<DeviceScanViewModel> Devices { get; set; }
         public ObservableCollection<UserError> UserErrors { get; set; }
 
-        SensorViewModel selectedITem;
+        SensorViewModel selectedItem;
         public SensorViewModel SelectedItem
         {
             get
             {
-                return this.selectedITem;
+                return this.selectedItem;
             }
 
             set
             {
-                this.RaiseAndSetIfChanged(ref selectedITem, value);
+                this.RaiseAndSetIfChanged(ref selectedItem, value);
             }
         }
         public ReactiveCommand<Unit, Unit> EditDescription
@@ -506,9 +506,9 @@ namespace GarreTro.Core.ViewModels
             {
                 DownloadProgress = 0;
 
-                var devVM = btState.ScanResults.Where(x => x.Id == sensorVM.DeviceID).Select(x => x.Device).FirstOrDefault();
+                var device = btState.ScanResults.Where(x => x.Id == sensorVM.DeviceID).Select(x => x.Device).FirstOrDefault();
 
-                downloader = new LogDownloader(devVM, stack, runner);
+                downloader = new LogDownloader(device, stack, runner);
 
                 LogData storage = await downloader.Download(sensorVM.Index, (x) =>
                 {
@@ -519,13 +519,13 @@ namespace GarreTro.Core.ViewModels
                     return;
                 }
 
-                List<SensorChartData> l = new List<SensorChartData>();
+                List<SensorChartData> chartData = new List<SensorChartData>();
 
                 foreach (SensorChartData data in storage.Data)
                 {
                     if (sensorVM.IsCo2)
                     {
-                        l.Add(new SensorChartData()
+                        chartData.Add(new SensorChartData()
                         {
                             Date = data.Date,
                             Value = Math.Max(0.01f * data.Value, 0.0f),
@@ -534,7 +534,7 @@ namespace GarreTro.Core.ViewModels
                     }
                     else if (sensorVM.IsO2)
                     {
-                        l.Add(new SensorChartData()
+                        chartData.Add(new SensorChartData()
                         {
                             Date = data.Date,
                             Value = Math.Max(0.001f * data.Value, 0.0f),
@@ -544,7 +544,7 @@ namespace GarreTro.Core.ViewModels
                 }
 
 
-                sensorVM.ChartData = l;
+                sensorVM.ChartData = chartData;
             }
             catch (Exception x)
             {
