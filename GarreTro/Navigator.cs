@@ -39,8 +39,7 @@ namespace GarreTro
 				await Nav.PushAsync (view);
 			} else if (viewModel.State == AppState.Settings) {
 				var vm = (SettingsViewModel)viewModel;
-				Page view = null;
-				view = new SettingsView (vm);
+				Page view = new SettingsView (vm);
 				await Nav.PushAsync (view);
 			}
 		}

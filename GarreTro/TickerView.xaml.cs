@@ -40,7 +40,7 @@ namespace GarreTro
 			toAnimate = x == 1;
 			ticker.img1.IsVisible = false;
 			ticker.img1Active.IsVisible = true;
-			Animate(ticker.img1Active, toAnimate);;
+			Animate(ticker.img1Active, toAnimate);
 
 			toAnimate = x == 2;
 			ticker.img2.IsVisible = false;

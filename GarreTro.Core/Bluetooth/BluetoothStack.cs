@@ -28,7 +28,6 @@ namespace GarreTro.Core.Bluetooth
 
         public BluetoothStack()
         {
-            var adapter = CrossBluetoothLE.Current.Adapter;
             this.Setup();
         }
 

@@ -99,7 +99,7 @@ namespace GarreTro.Core.Bluetooth
                         var services = await device.GetServicesAsync();
                         if (services != null)
                         {
-                            servicesTCS.SetResult(services.Where(x => x.Id == VirtualSerialPortDeviceIDs.VSP_SERVICE).Select(x => x).FirstOrDefault());
+                            servicesTCS.SetResult(services.Where(x => x.Id == VirtualSerialPortDeviceIDs.VSP_SERVICE).FirstOrDefault());
                         }
                         else
                         {
@@ -171,7 +171,7 @@ namespace GarreTro.Core.Bluetooth
                         buffer.Clear();
                         await WriteBytesImpl($"r{sensor}{currentIndex:D3}\r");
                         await getDataTCS.Task;
-                        progress = (float)i / (float)numMemoryAddresses;
+                        progress = (float)i / numMemoryAddresses;
                         onProgress(progress);
 
                         if (!IsRunning)
@@ -336,8 +336,7 @@ namespace GarreTro.Core.Bluetooth
         {
             if (readCharacteristic != null)
             {
-                byte[] result = await readCharacteristic.ReadAsync();
-                return result;
+                return await readCharacteristic.ReadAsync();
             }
             return null;
         }

@@ -359,20 +359,18 @@ namespace GarreTro.Core.ViewModels
                             Devices.Add(d);
                         }
 
-                        DeviceScanViewModel f = d;
-
                         foreach (DeviceReadData data in device.Data.DeviceData)
                         {
                             string cid = SensorViewModel.ConstructSensorID(device.Id, data.Slot);
                             // Create a new view model for a new sensor
-                            SensorViewModel sensor = f.FirstOrDefault(y => y.ID == cid);
+                            SensorViewModel sensor = d.FirstOrDefault(y => y.ID == cid);
                             if (sensor == null)
                             {
                                 string name = CrossSettings.Current.GetValueOrDefault(cid, "");
                                 sensor = new SensorViewModel(cid, device.Id, name);
                                 sensor.Index = data.Slot;
                                 sensor.UpdateViewModel(data);
-                                f.Add(sensor);
+                                d.Add(sensor);
 
                                 lstDeviceData.Add(sensor, new List<SensorData>());
                             }

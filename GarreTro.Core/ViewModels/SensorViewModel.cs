@@ -300,8 +300,8 @@ namespace GarreTro.Core.ViewModels
 	        // it with a TWA reading.
 	        var noalarmTWACaption = AppResources.SensorStatusText;
 
-	        SensorValue = (float) sensorReadData.SensorValue;
-	        SensorMeanValue = (float) sensorReadData.SensorAverage;
+	        SensorValue = sensorReadData.SensorValue;
+	        SensorMeanValue = sensorReadData.SensorAverage;
 	        AlarmState = sensorReadData.AlarmState;
 	        Configuration = sensorReadData.SensorConfig;
 	        // Slot is shifted by one for display, so slot 0 is formatted as sensor 1.
