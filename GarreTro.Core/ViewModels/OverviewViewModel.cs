@@ -300,7 +300,7 @@ namespace GarreTro.Core.ViewModels
             this.speech = speechRecogniser;
 
             scanColorBackground = Config.ScanColorOk;
-            notificationColor = "363636";
+            notificationColor = Config.StandardDarkGrayColor;
 
             this.mailService = mailService;
             this.audio = audio;

@@ -38,9 +38,9 @@ namespace GarreTro.Core.ViewModels
 	    private float sensorMeanValue;
 	    private float sensorMaxValue = 1.0f;
 
-	    private string color = "bbeb0a";
-	    private string meanColor = "bbeb0a";
-	    private string valueColor = "0c8ed2";
+	    private string color = Config.AlarmGreenColor;
+	    private string meanColor = Config.AlarmGreenColor;
+	    private string valueColor = Config.StandardAccentColor;
 	    /// <summary>
 	    /// This stays null until an update sets a state caption.
 	    /// </summary>
